@@ -1,0 +1,8 @@
+public enum TouchAction
+{
+    None,
+    SingleMove,
+    SingleRotateAndZoom,
+    DoubleMove,
+    DoubleRotateAndZoom,
+}
