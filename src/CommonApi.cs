@@ -19,12 +19,12 @@ public class CommonApi:MessageReceiver<CommonApi>
 
     public void HideUnityScene(string msg)
     { 
-            
+        SceneManager.Instance.HideUnityScene();
     }
 
     public void ShowUnityScene(string msg)
     { 
-            
+        SceneManager.Instance.ShowUnityScene();
     }
 
     public void ClearUnityScene(string msg)

@@ -54,6 +54,7 @@ public class SceneManager : MonoBehaviour
         };
         Photo = new PhotoLayer
         {
+            filter_id = "0",
             layers = new List<PhotoSubLayer>()
         };
 
@@ -139,10 +140,12 @@ public class SceneManager : MonoBehaviour
 
     public void HideUnityScene()
     {
+        transform.root.gameObject.SetActive(false);
     }
 
     public void ShowUnityScene()
     {
+        transform.root.gameObject.SetActive(true);
     }
 
 

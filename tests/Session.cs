@@ -53,3 +53,18 @@ public class Session : IDisposable
         Directory.Delete(Dir, true);
     }
 }
+
+public static class SessionExtensions
+{
+    /// <summary>Runs frames, giving background work real time, until the condition holds (at most 10 s).</summary>
+    public static void Until(this Session s, Func<bool> condition)
+    {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition() && watch.Elapsed.TotalSeconds < 10)
+        {
+            PlayerLoop.RunFrame(Host.FrameTime);
+            System.Threading.Thread.Sleep(5);
+        }
+        Assert.True(condition());
+    }
+}
