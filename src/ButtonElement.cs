@@ -77,6 +77,7 @@ public class ButtonElement : Button,IDragHandler,IPointerDownHandler,IPointerUpH
 
     public override void OnPointerDown(PointerEventData eventData)
     {
+        isPointerDown = true; timePressStarted = Time.time; longPressTriggered = false;
         if (currentTouch == null)
         {
             // Only the first finger is recorded. Later pointer downs keep it until release.
@@ -90,6 +91,7 @@ public class ButtonElement : Button,IDragHandler,IPointerDownHandler,IPointerUpH
     /// <param name="eventData"></param>
     public override void OnPointerUp(PointerEventData eventData)
     {
+        isPointerDown = false;
         // touchCount still includes the lifting finger, so 1 means no other finger remains.
         // Lifting a second finger keeps the first one tracked.
         if (Input.touchCount == 1)

@@ -60,6 +60,7 @@ public class GlobalTouch : Image, IPointerDownHandler,IPointerUpHandler,IDragHan
         // do not reclassify it, and it ends itself once touchCount is no longer 1.
         if (CurrentTouchAction!= TouchAction.SingleRotateAndZoom)
         {
+            lastCenterPos = ControlPanel.Instance.transform.localPosition + new Vector3(Screen.width * 0.5f, Screen.height * 0.5f);
             if (Input.touchCount == 2)
             {
                 SetCurrentState(TouchAction.DoubleRotateAndZoom);
