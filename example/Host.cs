@@ -9,8 +9,9 @@ using UnityEngine.UI;
 
 public static class Host
 {
-    public const float FrameTime = 1f / 30;
-    const int MaxFinishFrames = 900;
+    /// <summary>A binary fraction, so that frame times add up exactly.</summary>
+    public const float FrameTime = 1f / 32;
+    const int MaxFinishFrames = 960;
 
     public static void Main()
     {

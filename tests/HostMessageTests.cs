@@ -159,11 +159,13 @@ public class HostMessageTests
         using (var s = Started(out _))
         {
             var scene = SceneManager.Instance;
+            var api = GameObject.Find("CommonApi");
             s.Send("SwitchShaderFilter 2", "ClearUnityScene");
             PlayerLoop.RunFrame(Host.FrameTime);
             Assert.False(scene);
             Assert.NotSame(scene, SceneManager.Instance);
             Assert.Equal(2, s.AppCalls.Count(c => c == "EngineInitializedCallback"));
+            Assert.Same(api, GameObject.Find("CommonApi"));
             Assert.Equal("0", ShaderFilterManager.Instance.currentShader.id);
             Assert.Equal(3, DecalManager.Instance.DecalInfoDic.Count);
         }
