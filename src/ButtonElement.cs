@@ -77,7 +77,9 @@ public class ButtonElement : Button,IDragHandler,IPointerDownHandler,IPointerUpH
 
     public override void OnPointerDown(PointerEventData eventData)
     {
-        isPointerDown = true; timePressStarted = Time.time; longPressTriggered = false;
+        isPointerDown = true;
+        timePressStarted = Time.time;
+        longPressTriggered = false;
         if (currentTouch == null)
         {
             // Only the first finger is recorded. Later pointer downs keep it until release.

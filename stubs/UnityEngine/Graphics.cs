@@ -187,7 +187,10 @@ namespace UnityEngine
             return pixels[System.Math.Clamp(y, 0, h - 1) * w + System.Math.Clamp(x, 0, w - 1)];
         }
 
-        public void SetPixel(int x, int y, Color32 color) { pixels[y * w + x] = color; }
+        public void SetPixel(int x, int y, Color color)
+        {
+            pixels[y * w + x] = new Color32((byte)(color.r * 255 + 0.5f), (byte)(color.g * 255 + 0.5f), (byte)(color.b * 255 + 0.5f), (byte)(color.a * 255 + 0.5f));
+        }
 
         /// <summary>Reads the rectangle of the active render texture into this texture at (destX, destY).</summary>
         public void ReadPixels(Rect source, int destX, int destY)
