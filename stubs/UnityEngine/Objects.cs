@@ -58,8 +58,6 @@ namespace UnityEngine
             return (T)map[original];
         }
 
-        public static Object Instantiate(Object original) { return Instantiate<Object>(original); }
-
         /// <summary>Destroys the object at the end of the frame.</summary>
         public static void Destroy(Object obj)
         {
@@ -278,8 +276,6 @@ namespace UnityEngine
 
         public Transform parent { get { return parentTransform; } set { SetParent(value); } }
         public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
 
         public Vector3 position
         {
