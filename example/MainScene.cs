@@ -21,7 +21,7 @@ public static class MainScene
 
         var basePhoto = new GameObject("BasePhoto");
         basePhoto.transform.SetParent(canvas.transform, false);
-        basePhoto.AddComponent<MeshFilter>();
+        basePhoto.AddComponent<MeshFilter>().mesh.vertices = new[] { new Vector3(-0.5f, -0.5f), new Vector3(-0.5f, 0.5f), new Vector3(0.5f, 0.5f), new Vector3(0.5f, -0.5f) };
         basePhoto.AddComponent<MeshRenderer>().material = new Material(Resources.Load<Shader>("Shaders/UnlitPhoto"));
         var photoRoot = Child(canvas, "PhotoRoot");
 
