@@ -204,7 +204,7 @@ namespace UnityEngine.UI
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
 
         /// <summary>The mesh that the UI rebuild fills, as the canvas would draw it.</summary>
-        public Mesh workerMesh { get; } = new Mesh();
+        public Mesh workerMesh { get; private set; } = new Mesh();
 
         /// <summary>The renderer is not rebuilt, so a material change has nothing to redraw.</summary>
         public virtual void SetMaterialDirty() { }
@@ -224,6 +224,7 @@ namespace UnityEngine.UI
         {
             if (!verticesDirty) return;
             verticesDirty = false;
+            workerMesh = new Mesh();
             OnPopulateMesh(workerMesh);
         }
     }
