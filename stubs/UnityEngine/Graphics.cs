@@ -123,6 +123,13 @@ namespace UnityEngine
         public virtual int width { get { return w; } }
         public virtual int height { get { return h; } }
 
+        internal void Resize(int width, int height)
+        {
+            w = width;
+            h = height;
+            pixels = new Color32[width * height];
+        }
+
         internal override Object Clone()
         {
             var copy = (Texture)base.Clone();
@@ -138,9 +145,7 @@ namespace UnityEngine
 
         public Texture2D(int width, int height)
         {
-            w = width;
-            h = height;
-            pixels = new Color32[width * height];
+            Resize(width, height);
         }
 
         public static Texture2D whiteTexture
@@ -168,9 +173,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            w = image.Width;
-            h = image.Height;
-            pixels = new Color32[w * h];
+            Resize(image.Width, image.Height);
             for (int y = 0; y < h; y++)
             {
                 for (int x = 0; x < w; x++)
@@ -236,9 +239,7 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth)
         {
-            w = width;
-            h = height;
-            pixels = new Color32[width * height];
+            Resize(width, height);
         }
     }
 
