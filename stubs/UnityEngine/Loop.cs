@@ -66,14 +66,16 @@ namespace UnityEngine
             if (levelToLoad != null) LoadLevel();
         }
 
-        /// <summary>Clears the whole engine, persistent objects included, for a fresh start.</summary>
+        /// <summary>
+        /// Clears the whole engine, persistent objects included, for a fresh start. Time goes on, as
+        /// the scripts' own classes keep the times they saw.
+        /// </summary>
         public static void Reset()
         {
             foreach (var go in roots.ToList()) DestroyNow(go);
             coroutines.Clear();
             toDestroy.Clear();
             levelToLoad = null;
-            Time.time = Time.deltaTime = 0;
             Input.ReleaseTouches();
             Input.EndFrame();
         }
