@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -82,9 +81,7 @@ public class HostMessageTests
         {
             s.Send("AddSubImage 5," + s.Image("bubble.png", 20, 20), "AddSubImage 6," + s.Image("sheet.png", 20, 20));
             SceneManager.Instance.Photo.layers[0].DecalScript.transform.localPosition = new Vector3(108, -216);
-            s.Send("SaveImageLayer");
-            s.Until(() => s.AppCalls.Any(c => c.StartsWith("SendResult")));
-            var photo = JObject.Parse(s.AppCalls.Last().Substring("SendResult ".Length));
+            var photo = s.Save();
             Assert.Equal(5, photo["sequence_path"].Count());
             foreach (var path in photo["result_path"].Concat(photo["sequence_path"]).Select(p => (string)p))
             {
@@ -106,9 +103,8 @@ public class HostMessageTests
     {
         using (var s = Started(out _))
         {
-            s.Send("AddSubImage 1," + s.Image("sticker.png", 20, 20), "SaveImageLayer");
-            s.Until(() => s.AppCalls.Any(c => c.StartsWith("SendResult")));
-            Assert.Single(JObject.Parse(s.AppCalls.Last().Substring("SendResult ".Length))["sequence_path"]);
+            s.Send("AddSubImage 1," + s.Image("sticker.png", 20, 20));
+            Assert.Single(s.Save()["sequence_path"]);
         }
     }
 

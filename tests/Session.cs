@@ -35,6 +35,14 @@ public class Session : IDisposable
         foreach (var line in lines) Host.Line(line);
     }
 
+    /// <summary>Sends SaveImageLayer and waits for the Photo JSON that reaches the app.</summary>
+    public Newtonsoft.Json.Linq.JObject Save()
+    {
+        Send("SaveImageLayer");
+        this.Until(() => AppCalls.Any(c => c.StartsWith("SendResult")));
+        return Newtonsoft.Json.Linq.JObject.Parse(AppCalls.Last().Substring("SendResult ".Length));
+    }
+
     /// <summary>A PNG of w x h whose pixels are opaque where the function says so.</summary>
     public string Image(string name, int w, int h, Func<int, int, bool> opaque = null)
     {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -21,13 +20,6 @@ public class TouchTests
         foreach (var id in ids) s.Send("AddSubImage " + id + "," + (id == 1 ? round : square));
         decals = SceneManager.Instance.Photo.layers.Select(l => l.DecalScript).ToArray();
         return s;
-    }
-
-    static JToken SavedLayers(Session s)
-    {
-        s.Send("SaveImageLayer");
-        s.Until(() => s.AppCalls.Any(c => c.StartsWith("SendResult")));
-        return JObject.Parse(s.AppCalls.Last().Substring("SendResult ".Length))["layers"];
     }
 
     [Fact]
@@ -147,7 +139,7 @@ public class TouchTests
             Assert.Equal(180, d[1].transform.localEulerAngles.y, 3);
             Tap(s, -108, -108);
             Assert.False(ButtonElement.Buttons[4].gameObject.activeSelf);
-            var rotation = SavedLayers(s)[1]["rotation"];
+            var rotation = s.Save()["layers"][1]["rotation"];
             Assert.Equal(new[] { 0f, 0f, 180f }, new[] { "x", "y", "z" }.Select(a => (float)System.Math.Round((float)rotation[a], 3)));
             Tap(s, 0, 0);
             s.Send("wait 0.1");
@@ -165,7 +157,7 @@ public class TouchTests
             s.Send("wait 0.1");
             Tap(s, 0, -216);
             s.Send("type Hello");
-            Assert.Equal("Hello", (string)SavedLayers(s)[0]["text"]);
+            Assert.Equal("Hello", (string)s.Save()["layers"][0]["text"]);
             s.Send("wait 1");
             Tap(s, 200, 0);
             Tap(s, 200, 0);
