@@ -35,7 +35,8 @@ public static class Host
 
     /// <summary>
     /// "touch x y [x y]", "release", "type text", "wait seconds", or "method [message]" sent to
-    /// CommonApi; every line but wait is followed by one frame.
+    /// CommonApi; every line but wait is followed by one frame, release by the frame that lifts
+    /// the fingers and one without them.
     /// </summary>
     public static void Line(string line)
     {
@@ -55,6 +56,7 @@ public static class Host
                 break;
             case "release":
                 Input.ReleaseTouches();
+                PlayerLoop.RunFrame(FrameTime);
                 break;
             case "type":
                 var selected = EventSystem.current.currentSelectedGameObject;
@@ -83,11 +85,14 @@ public static class Host
         PlayerLoop.RunFrame(FrameTime);
     }
 
+    /// <summary>Lets the seconds pass in real time, a frame each FrameTime, as the phone's frames do.</summary>
     public static void Frames(float seconds)
     {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
         for (int i = 0; i < Math.Round(seconds / FrameTime); i++)
         {
             PlayerLoop.RunFrame(FrameTime);
+            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0, (i + 1) * FrameTime - watch.Elapsed.TotalSeconds)));
         }
     }
 

@@ -55,6 +55,18 @@ public class HostMessageTests
     }
 
     [Fact]
+    public void AddSubImageFromHttpLandsWhileTheHostWaits()
+    {
+        using (var s = Started(out _))
+        using (var server = new HttpServer(File.ReadAllBytes(s.Image("web.png", 40, 20)), 200))
+        {
+            s.Send("AddSubImage 1," + server.Url + "web.png", "wait 0.5");
+            Assert.Single(SceneManager.Instance.Photo.layers);
+            Assert.Equal(1, (int)s.Save()["layers"][0]["objectId"]);
+        }
+    }
+
+    [Fact]
     public void AddSubImageMakesEachTypeOnTopAndSelected()
     {
         using (var s = Started(out _))

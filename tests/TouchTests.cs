@@ -7,8 +7,7 @@ public class TouchTests
 {
     static string Touch(params float[] xy) { return "touch " + string.Join(" ", xy.Select((v, i) => v + (i % 2 == 0 ? 540 : 960))); }
 
-    /// <summary>A tap, and a frame with no finger down before the next.</summary>
-    static void Tap(Session s, float x, float y) { s.Send(Touch(x, y), "release", "wait 0.05"); }
+    static void Tap(Session s, float x, float y) { s.Send(Touch(x, y), "release"); }
 
     /// <summary>A scene with the given decals added in turn (a round sticker for type 1); the last is selected.</summary>
     static Session With(out Decal[] decals, params int[] ids)
@@ -68,13 +67,16 @@ public class TouchTests
     }
 
     [Fact]
-    public void OneFingerDragMovesTheSelectedDecal()
+    public void OneFingerDragMovesTheSelectedDecalByItsTravelAndTapsMoveNothing()
     {
         using (var s = With(out var d, 1))
         {
-            s.Send(Touch(0, 100), Touch(50, 130), Touch(100, 160), "release");
-            Assert.Equal(new Vector2(100, 60), (Vector2)d[0].transform.localPosition);
-            Assert.Equal(100, ControlPanel.Instance.transform.localPosition.x);
+            s.Send(Touch(0, 0), Touch(30, 40), Touch(60, 80), "release");
+            Assert.Equal(new Vector2(60, 80), (Vector2)d[0].transform.localPosition);
+            Assert.Equal(60, ControlPanel.Instance.transform.localPosition.x);
+            Tap(s, 60, 230);
+            Tap(s, 60, -70);
+            Assert.Equal(new Vector2(60, 80), (Vector2)d[0].transform.localPosition);
         }
     }
 
@@ -159,8 +161,8 @@ public class TouchTests
             s.Send("type Hello");
             Assert.Equal("Hello", (string)s.Save()["layers"][0]["text"]);
             s.Send("wait 1");
-            Tap(s, 200, 0);
-            Tap(s, 200, 0);
+            Tap(s, 0, 0);
+            Tap(s, 0, 0);
             s.Send("type Again");
             Assert.Equal("Again", ((TextBubbleDecal)d[0]).InputScript.text);
         }

@@ -306,7 +306,6 @@ namespace UnityEngine
 
     public class BoxCollider : Component
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
     }
 

@@ -407,23 +407,16 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
+        /// <summary>Casts the camera's ray through the screen point onto the rectangle's plane.</summary>
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
-            var ok = ScreenPointToLocal(rect, screenPoint, cam, out var local);
-            localPoint = local;
-            return ok;
-        }
-
-        /// <summary>Casts the camera's ray through the screen point onto the object's plane.</summary>
-        internal static bool ScreenPointToLocal(Transform t, Vector2 screenPoint, Camera cam, out Vector3 localPoint)
-        {
-            localPoint = Vector3.zero;
+            localPoint = Vector2.zero;
             var origin = cam.ViewportToWorldPoint(new Vector3(screenPoint.x / Screen.width, screenPoint.y / Screen.height, 0));
-            Vector3 direction = cam.transform.forward, normal = t.forward;
+            Vector3 direction = cam.transform.forward, normal = rect.forward;
             float facing = Vector3.Dot(direction, normal);
             if (Mathf.Abs(facing) < 1e-6f) return false;
-            float distance = Vector3.Dot(t.position - origin, normal) / facing;
-            localPoint = t.InverseTransformPoint(origin + direction * distance);
+            float distance = Vector3.Dot(rect.position - origin, normal) / facing;
+            localPoint = rect.InverseTransformPoint(origin + direction * distance);
             return true;
         }
     }

@@ -42,12 +42,11 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
 
     public class BaseEventData
     {
@@ -152,7 +151,8 @@ namespace UnityEngine.EventSystems
 
         /// <summary>
         /// The topmost, in draw order, of the graphics that take raycasts and face the camera (each
-        /// filter on them or their parents agreeing) and of the box colliders of event handlers.
+        /// filter on them or their parents agreeing), as the default scene's graphic raycaster finds
+        /// it; a 3D collider is hit only by a physics raycaster, which the scene has none of.
         /// </summary>
         static GameObject Raycast(Vector2 screenPoint)
         {
@@ -165,12 +165,6 @@ namespace UnityEngine.EventSystems
                     if (component is UI.Graphic g && g.enabled && g.raycastTarget && Vector3.Dot(cam.transform.forward, g.transform.forward) > 0
                         && RectTransformUtility.ScreenPointToLocalPointInRectangle(g.rectTransform, screenPoint, cam, out var local)
                         && g.rectTransform.rect.Contains(local) && Filters(g.transform).All(f => f.IsRaycastLocationValid(screenPoint, cam)))
-                    {
-                        hit = go;
-                    }
-                    if (component is BoxCollider box && Handlers<IEventSystemHandler>(go).Any()
-                        && RectTransformUtility.ScreenPointToLocal(go.transform, screenPoint, cam, out var p)
-                        && Mathf.Abs(p.x - box.center.x) <= box.size.x / 2 && Mathf.Abs(p.y - box.center.y) <= box.size.y / 2)
                     {
                         hit = go;
                     }
