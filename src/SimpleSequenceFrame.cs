@@ -95,17 +95,18 @@ public class SimpleSequenceFrame : MonoBehaviour
         for (int i = 0; i < rects.Length; i++)
         {
             int x = 0, y = 0;
-            // Vertical sheets wrap after numX cells, others after numY. For example, with numX 4
-            // and a vertical sheet, frame 5 gives x 1, y 1, and each cell is 0.25 wide.
+            // As in AnimationDecal: vertical sheets run down each column, others along each row,
+            // top row first (UV y grows upward). For example, in a 4 x 2 horizontal sheet frame 5
+            // gives x 1, y 0, and each cell is 0.25 wide.
             if (_sfInfo.isvertical == 1)
             {
-                x = i % _sfInfo.numX;
-                y = i / _sfInfo.numX;
+                x = i / _sfInfo.numY;
+                y = _sfInfo.numY - i % _sfInfo.numY - 1;
             }
             else
             {
-                x = i % _sfInfo.numY;
-                y = i / _sfInfo.numY;
+                x = i % _sfInfo.numX;
+                y = _sfInfo.numY - i / _sfInfo.numX - 1;
             }
 
             float w = 1.0f / _sfInfo.numX;

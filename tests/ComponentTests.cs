@@ -48,36 +48,45 @@ public class ComponentTests
     }
 
     [Fact]
-    public void SimpleSequenceFramePlaysPausesAndStopsOnItsMesh()
+    public void SimpleSequenceFramePlaysAWideSheetLikeAnimationDecalPausesAndStops()
     {
         using (new Session())
         {
-            string json = "{" + Sheet + ",\"isvertical\":1,\"isloop\":0}";
+            const string wide = "\"cell_width\":10,\"cell_height\":10,\"numX\":4,\"numY\":2,\"totalframe\":8,\"duration\":0.8,\"isloop\":0";
+            string json = "{" + wide + ",\"isvertical\":0}";
             var sources = new System.Action<SimpleSequenceFrame>[]
             {
-                f => f.Initialize(new DecalInfo { sequence = Newtonsoft.Json.JsonConvert.DeserializeObject<SequenceFrameInfo>(json) }, new Texture2D(20, 20)),
-                f => { f.sequenceInfo = json; f.Initialize(new DecalInfo(), new Texture2D(20, 20)); },
-                f => { f.textAsset = new TextAsset(json); f.Initialize(new DecalInfo(), new Texture2D(20, 20)); },
+                f => f.Initialize(new DecalInfo { sequence = Newtonsoft.Json.JsonConvert.DeserializeObject<SequenceFrameInfo>(json) }, new Texture2D(40, 20)),
+                f => { f.sequenceInfo = json; f.Initialize(new DecalInfo(), new Texture2D(40, 20)); },
+                f => { f.textAsset = new TextAsset(json); f.Initialize(new DecalInfo(), new Texture2D(40, 20)); },
             };
             foreach (var initialize in sources)
             {
-                var obj = new GameObject("sprite");
-                obj.AddComponent<MeshRenderer>();
-                var mesh = obj.AddComponent<MeshFilter>().mesh;
-                var frame = obj.AddComponent<SimpleSequenceFrame>();
-                initialize(frame);
-                Assert.Equal(20, obj.GetComponent<Renderer>().material.mainTexture.width);
+                var frame = Sprite(initialize, out var mesh);
+                Assert.Equal(40, frame.GetComponent<Renderer>().material.mainTexture.width);
                 frame.Play();
-                Assert.Equal(new[] { V(0, 0), V(0.5f, 0) }, Cells(() => mesh.uv[0], 5));
+                Assert.Equal(new[] { V(0, 0.5f), V(0.25f, 0.5f) }, Cells(() => mesh.uv[0], 5));
                 frame.Pause();
                 Assert.Single(Cells(() => mesh.uv[0], 6));
                 frame.Play();
-                Assert.Equal(new[] { V(0.5f, 0), V(0, 0.5f), V(0.5f, 0.5f) }, Cells(() => mesh.uv[0], 12));
+                Assert.Equal(new[] { V(0.25f, 0.5f), V(0.5f, 0.5f), V(0.75f, 0.5f), V(0, 0), V(0.25f, 0), V(0.5f, 0), V(0.75f, 0) }, Cells(() => mesh.uv[0], 30));
                 frame.Stop();
                 frame.Play();
-                Assert.Equal(V(0, 0), mesh.uv[0]);
+                Assert.Equal(V(0, 0.5f), mesh.uv[0]);
             }
+            Sprite(f => { f.sequenceInfo = "{" + wide + ",\"isvertical\":1}"; f.Initialize(new DecalInfo(), new Texture2D(40, 20)); }, out var down).Play();
+            Assert.Equal(new[] { V(0, 0.5f), V(0, 0), V(0.25f, 0.5f), V(0.25f, 0), V(0.5f, 0.5f), V(0.5f, 0), V(0.75f, 0.5f), V(0.75f, 0) }, Cells(() => down.uv[0], 30));
         }
+    }
+
+    static SimpleSequenceFrame Sprite(System.Action<SimpleSequenceFrame> initialize, out Mesh mesh)
+    {
+        var obj = new GameObject("sprite");
+        obj.AddComponent<MeshRenderer>();
+        mesh = obj.AddComponent<MeshFilter>().mesh;
+        var frame = obj.AddComponent<SimpleSequenceFrame>();
+        initialize(frame);
+        return frame;
     }
 
     [Fact]
