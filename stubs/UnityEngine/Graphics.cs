@@ -91,7 +91,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5;
         public float nearClipPlane = 0.3f;
         public int cullingMask = -1;
@@ -262,7 +261,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { if (name != null) colors[name] = value; }
         public void SetTexture(string name, Texture value) { if (name != null) textures[name] = value; }
         public float GetFloat(string name) { return name != null && floats.TryGetValue(name, out var v) ? v : 0f; }
-        public Color GetColor(string name) { return name != null && colors.TryGetValue(name, out var v) ? v : default(Color); }
         public Texture GetTexture(string name) { return name != null && textures.TryGetValue(name, out var v) ? v : null; }
 
         /// <summary>The placeholder shaders declare nothing, so a property is known once it has a value.</summary>
