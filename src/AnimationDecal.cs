@@ -24,6 +24,10 @@ public class AnimationDecal : Decal
 
     private bool isPause;
     private bool isStop = true;
+    /// <summary>
+    /// Counts the Play calls that start a coroutine; an older coroutine sees the change and ends.
+    /// </summary>
+    int playCount;
     
     private List<Vector2> _currentUV;
 
@@ -52,6 +56,7 @@ public class AnimationDecal : Decal
         {
             isStop = false;
             isPause = false;
+            playCount++;
             Pelrivo.CoroutineManager.Instance.DoAction(RenderAnimation());
             
         }
@@ -70,6 +75,7 @@ public class AnimationDecal : Decal
     public void Stop()
     {
         // Stop only sets the flag; the coroutine ends at its next check, after the current wait.
+        // A Play before then starts a new coroutine, and the old one still ends at that check.
         isStop = true;
     }
     
@@ -134,14 +140,19 @@ public class AnimationDecal : Decal
     protected override void OnPopulateMesh(Mesh m)
     {
         base.OnPopulateMesh(m);
-        m.SetUVs(0,_currentUV);
+        // Before the first Play there is no current frame, and the base UVs stay.
+        if (_currentUV != null)
+        {
+            m.SetUVs(0,_currentUV);
+        }
     }
 
     IEnumerator RenderAnimation()
     {
         int i = 0;
+        int play = playCount;
         // A stopped or non looping animation ends after the last frame and keeps showing it.
-        while(i < _sfInfo.totalframe && !isStop)
+        while(i < _sfInfo.totalframe && !isStop && play == playCount)
         {
             if(!isPause)
             {

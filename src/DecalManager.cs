@@ -123,7 +123,6 @@ public class DecalInfo
     public string alpha_color;
     public TextField text_field;
 
-    [JsonIgnore]
     public bool chroma_enable;
 }
 

@@ -43,8 +43,8 @@ public class DetectTouchMovement
     static bool isMoving;
 
     /// <summary>
-    /// Meant to run once per frame. Deltas reset at the start of each call; OnZoom and OnRotate are
-    /// called without a null check.
+    /// Meant to run once per frame. Deltas reset at the start of each call; each callback is
+    /// called only when set.
     /// </summary>
     public static void Calculate()
     {
@@ -77,7 +77,10 @@ public class DetectTouchMovement
                 {
                     pinchDistanceDelta *= pinchRatio;
 
-                    OnZoom(pinchDistanceDelta);
+                    if (OnZoom != null)
+                    {
+                        OnZoom(pinchDistanceDelta);
+                    }
                 }
                 else
                 {
@@ -93,7 +96,10 @@ public class DetectTouchMovement
                     turnAngleDelta *= pinchTurnRatio;
 
 
-                    OnRotate(turnAngleDelta);
+                    if (OnRotate != null)
+                    {
+                        OnRotate(turnAngleDelta);
+                    }
                 }
                 else
                 {

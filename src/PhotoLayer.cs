@@ -191,6 +191,7 @@ public class PhotoLayer
                 basePicMat.mainTexture = (Texture)t;
             }, (t) =>
             {
+                PlatformWrapper.Instance.SendError(t);
             }, true, 10);
         }
 

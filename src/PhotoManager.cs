@@ -101,6 +101,7 @@ public class PhotoManager : Pelrivo.Singleton<PhotoManager>
         {
             ImageContentDic.Clear();
         }
+        ImageContentDic[fileName] = bytes;
 
         var texture = new Texture2D(2, 2);
         texture.name = fileName;
@@ -111,8 +112,7 @@ public class PhotoManager : Pelrivo.Singleton<PhotoManager>
     }
 
     /// <summary>
-    /// The texture is not stored in TextureDic here, so GetTexture keeps missing and images load
-    /// again each time.
+    /// Stores the texture in TextureDic, so GetTexture finds it by file name.
     /// </summary>
     Texture2D AddTexture(string fileName, Texture2D texture)
     {
@@ -120,6 +120,7 @@ public class PhotoManager : Pelrivo.Singleton<PhotoManager>
         {
             TextureDic.Clear();
         }
+        TextureDic[fileName] = texture;
 
         return texture;
     }
@@ -170,8 +171,17 @@ public class PhotoManager : Pelrivo.Singleton<PhotoManager>
         }
         else
         {
-            // A missing local file makes File.ReadAllBytes throw; onError is not called.
-            var tex = this.AddTexture(filePath);
+            // A local file that can't be read reports through onError.
+            Texture2D tex;
+            try
+            {
+                tex = this.AddTexture(filePath);
+            }
+            catch (Exception e)
+            {
+                onError(e.Message);
+                return;
+            }
             onSucc(tex);
         }
     }

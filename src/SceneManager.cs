@@ -238,6 +238,7 @@ public class SceneManager : MonoBehaviour
 				},
 				(t) =>
 				{
+					PlatformWrapper.Instance.SendError(t);
 				}, false, 10);
         }
         catch (Exception ex)

@@ -39,18 +39,23 @@ public class SimpleSequenceFrame : MonoBehaviour
 
     private bool isStop = true;
     private bool isPause = false;
+    /// <summary>
+    /// Counts the Play calls that start a coroutine; an older coroutine sees the change and ends.
+    /// </summary>
+    int playCount;
 
     Renderer _RenderTarget;
     MeshFilter _RenderMesh;
 
     /// <summary>
     /// Pausing holds the current frame but keeps waiting each interval. With isloop 1 it wraps to
-    /// frame 0 after the last frame; otherwise the coroutine ends after totalframe frames.
+    /// frame 0 after the last frame; otherwise the coroutine ends after totalframe frames, stopped.
     /// </summary>
     IEnumerator RenderAnimation()
     {
         int i = 0;
-        while (i < _sfInfo.totalframe && !isStop)
+        int play = playCount;
+        while (i < _sfInfo.totalframe && !isStop && play == playCount)
         {
             if (!isPause)
             {
@@ -62,6 +67,10 @@ public class SimpleSequenceFrame : MonoBehaviour
             {
                 i = 0;
             }
+        }
+        if (play == playCount)
+        {
+            isStop = true;
         }
     }
 
@@ -142,6 +151,7 @@ public class SimpleSequenceFrame : MonoBehaviour
         {
             isStop = false;
             isPause = false;
+            playCount++;
             CoroutineManager.Instance.DoAction(RenderAnimation());
         }
         else

@@ -30,6 +30,7 @@ public class WebCameraScript : MonoBehaviour
         try
         {
             webCameraTexture.Play();
+            GetComponent<Renderer>().material.mainTexture = webCameraTexture;
         }
         catch (Exception exception)
         {

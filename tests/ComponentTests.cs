@@ -31,6 +31,10 @@ public class ComponentTests
             s.Send("InitUnityScene [{\"id\":6,\"type\":6,\"size_rate_w\":0.2,\"sequence\":{" + Sheet + ",\"isvertical\":0,\"isloop\":0}},"
                 + "{\"id\":7,\"type\":6,\"size_rate_w\":0.2,\"sequence\":{" + Sheet + ",\"isvertical\":1,\"isloop\":1}}]");
             var sheet = s.Image("sheet.png", 20, 20);
+            var idle = new GameObject("idle").AddComponent<AnimationDecal>();
+            idle.decalInfo = DecalManager.Instance.DecalInfoDic[6];
+            idle.Initialize();
+            PlayerLoop.RunFrame(Host.FrameTime);
             s.Send("AddSubImage 6," + sheet, "wait 0.2", "touch 540 100", "release");
             var horizontal = (AnimationDecal)SceneManager.Instance.Photo.layers[0].DecalScript;
             Assert.Equal(new[] { V(0, 0.5f), V(0.5f, 0.5f), V(0, 0), V(0.5f, 0) }, Cells(() => horizontal.workerMesh.uv[0], 30));
@@ -44,6 +48,9 @@ public class ComponentTests
             Assert.Single(Cells(() => vertical.workerMesh.uv[0], 12));
             ControlPanel.Instance.SelectOne(null);
             Assert.Equal(new[] { V(0, 0.5f), V(0, 0) }, Cells(() => vertical.workerMesh.uv[0], 5));
+            ControlPanel.Instance.SelectOne(vertical);
+            ControlPanel.Instance.SelectOne(null);
+            Assert.Equal(new[] { V(0, 0), V(0, 0.5f), V(0, 0), V(0.5f, 0.5f) }, Cells(() => vertical.workerMesh.uv[0], 12));
         }
     }
 
@@ -54,6 +61,7 @@ public class ComponentTests
         {
             const string wide = "\"cell_width\":10,\"cell_height\":10,\"numX\":4,\"numY\":2,\"totalframe\":8,\"duration\":0.8,\"isloop\":0";
             string json = "{" + wide + ",\"isvertical\":0}";
+            var all = new[] { V(0, 0.5f), V(0.25f, 0.5f), V(0.5f, 0.5f), V(0.75f, 0.5f), V(0, 0), V(0.25f, 0), V(0.5f, 0), V(0.75f, 0) };
             var sources = new System.Action<SimpleSequenceFrame>[]
             {
                 f => f.Initialize(new DecalInfo { sequence = Newtonsoft.Json.JsonConvert.DeserializeObject<SequenceFrameInfo>(json) }, new Texture2D(40, 20)),
@@ -69,8 +77,13 @@ public class ComponentTests
                 frame.Pause();
                 Assert.Single(Cells(() => mesh.uv[0], 6));
                 frame.Play();
-                Assert.Equal(new[] { V(0.25f, 0.5f), V(0.5f, 0.5f), V(0.75f, 0.5f), V(0, 0), V(0.25f, 0), V(0.5f, 0), V(0.75f, 0) }, Cells(() => mesh.uv[0], 30));
+                Assert.Equal(all.Skip(1), Cells(() => mesh.uv[0], 30));
                 frame.Stop();
+                frame.Play();
+                Assert.Equal(all.Take(3), Cells(() => mesh.uv[0], 10));
+                frame.Stop();
+                frame.Play();
+                Assert.Equal(all, Cells(() => mesh.uv[0], 34));
                 frame.Play();
                 Assert.Equal(V(0, 0.5f), mesh.uv[0]);
             }
@@ -111,9 +124,11 @@ public class ComponentTests
             WebCamManager.Instance.Stop();
             Assert.False(WebCamManager.Instance.IsPlaying);
 
-            var script = new GameObject("camera view").AddComponent<WebCameraScript>();
+            var view = new GameObject("camera view");
+            view.AddComponent<MeshRenderer>();
+            view.AddComponent<WebCameraScript>();
             PlayerLoop.RunFrame(Host.FrameTime);
-            var front = (WebCamTexture)typeof(WebCameraScript).GetField("webCameraTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(script);
+            var front = (WebCamTexture)view.GetComponent<Renderer>().material.mainTexture;
             Assert.Equal("Front Camera", front.deviceName);
             Assert.True(front.isPlaying);
         }
@@ -134,6 +149,12 @@ public class ComponentTests
     [Fact]
     public void DetectTouchMovementReportsPanPinchAndTurn()
     {
+        PlayerLoop.Reset();
+        DetectTouchMovement.OnZoom = DetectTouchMovement.OnRotate = null;
+        Input.SetTouches(V(0, 0), V(100, 0));
+        DetectTouchMovement.Calculate();
+        Input.SetTouches(V(0, 0), V(0, 200));
+        DetectTouchMovement.Calculate();
         PlayerLoop.Reset();
         DetectTouchMovement.Calculate();
         Vector2 moved = Vector2.zero;

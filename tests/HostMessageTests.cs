@@ -83,6 +83,18 @@ public class HostMessageTests
             Assert.Equal(new[] { 216f, 216f }, new[] { decals[2].width, decals[2].height });
             Assert.Equal(new[] { 0, 1, 2 }, decals.Select(d => d.transform.GetSiblingIndex()));
             Assert.Same(decals[2], ControlPanel.Instance.editDecal);
+            Assert.Equal("UnlitDecal(Clone)", decals[0].material.shader.name);
+            Assert.Same(decals[0].mainTexture, decals[1].mainTexture);
+
+            File.Delete(sticker);
+            s.Send("InitUnityScene [{\"id\":2,\"type\":1,\"size_rate_w\":0.2,\"chroma_enable\":true,\"alpha_color\":\"00ff00\"}]", "AddSubImage 2," + sticker);
+            var keyed = SceneManager.Instance.Photo.layers[3].DecalScript;
+            Assert.Equal("ChromaKeyDecal(Clone)", keyed.material.shader.name);
+            Assert.Same(decals[0].mainTexture, keyed.mainTexture);
+            PhotoManager.Instance.TextureDic.Clear();
+            Texture2D again = null;
+            PhotoManager.Instance.AsyncAddTexture(sticker, t => again = t, e => Assert.Fail(e));
+            Assert.Equal(40, again.width);
         }
     }
 
@@ -219,6 +231,8 @@ public class HostMessageTests
             s.Send("LoadPhoto {\"file_path\":\"" + s.Image("p.png", 4, 4) + "\",\"filter_id\":\"0\",\"layers\":[{\"objectId\":1,\"file_path\":\"" + server.Url + "gone.png\"}]}");
             s.Until(() => s.AppCalls.Count(c => c.StartsWith("SendError")) == 2);
             Assert.Equal(11, server.Requests);
+            s.Send("LoadPhoto {\"file_path\":\"" + s.Image("p.png", 4, 4) + "\",\"filter_id\":\"0\",\"layers\":[{\"objectId\":1,\"file_path\":\"" + s.Dir + "/gone.png\"}]}");
+            Assert.StartsWith("SendError Could not find file", s.AppCalls.Last());
         }
     }
 }

@@ -7,8 +7,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// A fresh run of example/'s host: the engine stand-in cleared, the scene "Main" started, and
-/// what the stand-in app receives collected.
+/// A fresh run of example/'s host: the engine stand-in and the image caches cleared, the scene
+/// "Main" started, and what the stand-in app receives collected.
 /// </summary>
 public class Session : IDisposable
 {
@@ -23,6 +23,7 @@ public class Session : IDisposable
     public Session()
     {
         PlayerLoop.Reset();
+        PhotoManager.Instance.ClearAll();
         Directory.CreateDirectory(Dir);
         Console.SetOut(app);
         Host.Start();
