@@ -85,8 +85,8 @@ public class CommonApi:MessageReceiver<CommonApi>
     /// <param name="ratio"></param>
     public void TweenFilter(string ratio)
     { 
-        // ratio is parsed with the device's current culture.
-        Pelrivo.Singleton<ShaderFilterManager>.Instance.TweenEffect (float.Parse(ratio));
+        // ratio is parsed with a dot as the decimal separator, whatever the device's culture.
+        Pelrivo.Singleton<ShaderFilterManager>.Instance.TweenEffect (float.Parse(ratio, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public void GetFilterInfo(string msg)

@@ -433,6 +433,8 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             Vector3 pos = transform.localPosition;
             pos.x = move_xMin + RectTran.rect.width * 0.5f;
             transform.localPosition = pos;
+            // Keeps the pin when a bottom or top fallback below rebuilds the position.
+            offset.x = (isLocal ? transform.localPosition.x : transform.position.x) - tempPos.x;
             UnityLogManager.Logger.Log("L  " + offset, null, UnityLogManager.Loglevels.All);
         }
 
@@ -451,6 +453,8 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             Vector3 pos = transform.localPosition;
             pos.x = move_xMax - RectTran.rect.width * 0.5f;
             transform.localPosition = pos;
+            // Keeps the pin when a bottom or top fallback below rebuilds the position.
+            offset.x = (isLocal ? transform.localPosition.x : transform.position.x) - tempPos.x;
             UnityLogManager.Logger.Log("R  " + offset, null, UnityLogManager.Loglevels.All);
         }
 

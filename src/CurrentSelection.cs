@@ -22,6 +22,8 @@ public class CurrentSelection : MonoBehaviour
         // Instantiate throws if the resource is missing, since Load then returns null.
         GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("ControlFrame"));
         obj.gameObject.name = "CurrentSelection";
+        if (parent)
+            obj.transform.SetParent(parent.transform, false);
         Instance = obj.GetComponent<CurrentSelection>();
 
         return obj;

@@ -210,6 +210,12 @@ public class Decal : MaskableGraphic, IPointerDownHandler, IPointerUpHandler, IC
 
     protected override void OnDestroy()
     {
+        // The material and shader copies made in Initialize go with the decal.
+        if (isInitialized)
+        {
+            Destroy(material.shader);
+            Destroy(material);
+        }
         material = null;
     }
 

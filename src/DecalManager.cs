@@ -106,9 +106,8 @@ public class DecalManager : Pelrivo.Singleton<DecalManager>
         t.SetTexture(tex);
 
         t.owner = owner;
-        // The millisecond suffix only runs 0-999, so two decals of one id can get the same name;
-        // that name is saved as PhotoSubLayer.id.
-        obj.name = t.decalInfo.id.ToString() + DateTime.Now.Millisecond;
+        // The tick suffix keeps two decals of one id apart; the name is saved as PhotoSubLayer.id.
+        obj.name = t.decalInfo.id.ToString() + DateTime.Now.Ticks;
         return t;
     }
 }

@@ -77,11 +77,11 @@ public class SequencePhoto : MonoBehaviour
             Destroy(baseClone.gameObject);
             Destroy(basePhotoCamera.gameObject);
 
-        }, Screenshot.ScreenShotImageType.JPG));
+        }, Screenshot.ScreenShotImageType.PNG));
         Singleton<CoroutineManager>.Instance.DoAction(Screenshot.ShotVByCamera(mainCam, new Rect(0, 0, Screen.width, Screen.height), path + "/base_filter_decal.png", (t) =>
         {
             
-        }, Screenshot.ScreenShotImageType.JPG));
+        }, Screenshot.ScreenShotImageType.PNG));
 
 
         // Appended, so the caller's after runs first.

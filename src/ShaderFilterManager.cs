@@ -138,14 +138,15 @@ public class ShaderFilterManager : Singleton<ShaderFilterManager>
     }
 
     /// <summary>
-    /// Matches effectName against id. Each call loads a fresh Shader copy and stores it on the
-    /// shared ShaderInfo.
+    /// Matches effectName against id. The first call for an id loads a Shader copy and stores it on
+    /// the shared ShaderInfo; later calls reuse it.
     /// </summary>
     public ShaderInfo GetShader (string effectName)
     {
         if (effectInfoDic.ContainsKey (effectName)) {
             ShaderInfo shaderInfo = effectInfoDic [effectName];
-            shaderInfo.shader = UnityEngine.Object.Instantiate<Shader>(Resources.Load<Shader>(shaderInfo.loadPath));
+            if (!shaderInfo.shader)
+                shaderInfo.shader = UnityEngine.Object.Instantiate<Shader>(Resources.Load<Shader>(shaderInfo.loadPath));
             return shaderInfo;
         }
         return null;
@@ -159,8 +160,8 @@ public class ShaderFilterManager : Singleton<ShaderFilterManager>
     public void ChangeShader (Material mat, string effectName)
     { 
         ShaderInfo shaderInfo = GetShader(effectName);
-        // On an unknown id, currentMat and currentShader stay as they were. The fallback uses the
-        // first entry's shader field, which is filled only once id "0" has been loaded here.
+        // On an unknown id, currentMat and currentShader stay as they were, and the material gets
+        // the shader of id "0".
         if (shaderInfo != null && shaderInfo.shader)
         {
             mat.shader = shaderInfo.shader;
@@ -178,7 +179,7 @@ public class ShaderFilterManager : Singleton<ShaderFilterManager>
         }
         else
         {
-            mat.shader = shaderList.First().shader;
+            mat.shader = GetShader("0").shader;
         }
     }
 

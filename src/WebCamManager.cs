@@ -26,6 +26,11 @@ public class WebCamManager
         yield return Application.RequestUserAuthorization(UserAuthorization.WebCam);
         if (Application.HasUserAuthorization(UserAuthorization.WebCam))
         {
+            // A texture left from a previous call is stopped and dropped, so that only a camera of
+            // the asked facing is played.
+            if (webCameraTexture)
+                webCameraTexture.Stop();
+            webCameraTexture = null;
             //스마트폰 환경을 위해 전면 후면 선택 
             for (int cameraIndex = 0; cameraIndex < WebCamTexture.devices.Length; cameraIndex++)
             {
@@ -36,8 +41,7 @@ public class WebCamManager
                 if (webCameraDevice.isFrontFacing != isBack)
                 {
                     string cameraName = WebCamTexture.devices[cameraIndex].name;
-                    // Stops the earlier texture before replacing it, including one left from a
-                    // previous OpenCamera call.
+                    // Stops the earlier match before replacing it.
                     if (webCameraTexture)
                         webCameraTexture.Stop();
                     // Screen size is only requested; the device may deliver another resolution.
