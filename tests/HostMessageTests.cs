@@ -228,10 +228,12 @@ public class HostMessageTests
         {
             s.Send("AddSubImage 99," + s.Image("a.png", 4, 4));
             Assert.StartsWith("SendError", s.AppCalls.Last());
-            s.Send("LoadPhoto {\"file_path\":\"" + s.Image("p.png", 4, 4) + "\",\"filter_id\":\"0\",\"layers\":[{\"objectId\":1,\"file_path\":\"" + server.Url + "gone.png\"}]}");
+            string photo = s.Image("p.png", 4, 4);
+            System.Action<string> load = layer => s.Send("LoadPhoto {\"file_path\":\"" + photo + "\",\"filter_id\":\"0\",\"layers\":[{\"objectId\":1,\"file_path\":\"" + layer + "\"}]}");
+            load(server.Url + "gone.png");
             s.Until(() => s.AppCalls.Count(c => c.StartsWith("SendError")) == 2);
             Assert.Equal(11, server.Requests);
-            s.Send("LoadPhoto {\"file_path\":\"" + s.Image("p.png", 4, 4) + "\",\"filter_id\":\"0\",\"layers\":[{\"objectId\":1,\"file_path\":\"" + s.Dir + "/gone.png\"}]}");
+            load(s.Dir + "/gone.png");
             Assert.StartsWith("SendError Could not find file", s.AppCalls.Last());
         }
     }
