@@ -585,9 +585,9 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             gameObject.SetActive(true);
             if(ButtonElement.Buttons != null)
             {
-                // The bottom centre button is shown only for decal type 5; Buttons may still be
+                // The bottom centre button is shown only for text bubbles; Buttons may still be
                 // null before the buttons are set up.
-                ButtonElement.Buttons[4].gameObject.SetActive(decal.decalInfo.type == 5);
+                ButtonElement.Buttons[4].gameObject.SetActive(decal.decalInfo.type == DecalType.TextBubbleUI);
             }
 
             // The frame is shown before it is sized, since the size depends on the decal's current

@@ -74,16 +74,16 @@ public class DecalManager : Pelrivo.Singleton<DecalManager>
         switch (decal.type)
         {
 
-            case 1:
-            case 2:
-            case 3:
-            case 4:
+            case DecalType.Text:
+            case DecalType.SizeChangeableUI:
+            case DecalType.TemplateUI:
+            case DecalType.ASEffect:
                 t = obj.AddComponent<Decal>();
                 t.decalInfo = decal;
                 width = Screen.width * decal.size_rate_w;
                 height = width * tex.height / tex.width;
                 break;
-            case 5:
+            case DecalType.TextBubbleUI:
                 t = obj.AddComponent<TextBubbleDecal>();
                 t.decalInfo = decal;
 
@@ -92,7 +92,7 @@ public class DecalManager : Pelrivo.Singleton<DecalManager>
                 width = Screen.width * decal.size_rate_w;
                 height = width * tex.height / tex.width;
                 break;
-            case 6:
+            case DecalType.AnimationEffect:
                 t = obj.AddComponent<AnimationDecal>();
                 t.decalInfo = decal;
                 width = Screen.width * decal.size_rate_w;

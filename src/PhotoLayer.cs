@@ -307,20 +307,20 @@ public class PhotoSubLayer
             this.DecalScript = t;
             switch (DecalScript.decalInfo.type)
             {
-                case 1:
-                case 2:
-                case 3:
-                case 4:
+                case DecalType.Text:
+                case DecalType.SizeChangeableUI:
+                case DecalType.TemplateUI:
+                case DecalType.ASEffect:
 
                     DecalScript.Initialize();
                     break;
-                case 5:
+                case DecalType.TextBubbleUI:
                     var tt = DecalScript as TextBubbleDecal;
                     tt.Initialize();
 
                     tt.InputScript.text = this.text ?? string.Empty;
                     break;
-                case 6:
+                case DecalType.AnimationEffect:
                     var animationDecal = DecalScript as AnimationDecal;
                     animationDecal.Initialize();
                     animationDecal.Play();
