@@ -73,10 +73,10 @@ public class CommonApi:MessageReceiver<CommonApi>
     /// <summary>
     /// 切换特效
     /// </summary>
-    /// <param name="filterName"></param>
-    public void SwitchShaderFilter(string filterName)
+    /// <param name="filterId"></param>
+    public void SwitchShaderFilter(string filterId)
     {
-        SceneManager.Instance.SwitchShaderFilter(filterName);
+        SceneManager.Instance.SwitchShaderFilter(filterId);
     }
 
     /// <summary>

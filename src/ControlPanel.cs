@@ -110,9 +110,9 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             {
                 // Zooming scales width and height by the same factor, so the aspect ratio holds;
                 // 200x100 at f = 0.1 becomes 220x110.
-                var ZoomDir = new Vector2(editDecal.width, editDecal.height);
-                var newDir = ZoomDir * (1 + f);
-                SetDecalSize(newDir);
+                var size = new Vector2(editDecal.width, editDecal.height);
+                var newSize = size * (1 + f);
+                SetDecalSize(newSize);
             }
         };
 
@@ -163,49 +163,49 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     {
         transform.localPosition = editDecal.transform.localPosition;
         var finalRect = GetBoundsAfterRotate();
-        var widthForFinalRect = new Vector2(finalRect.width, finalRect.height);
+        var sizeForFinalRect = new Vector2(finalRect.width, finalRect.height);
         // The inner container takes the exact rotated bounds; only the outer frame and button
         // panel are padded below.
-        Container.sizeDelta = new Vector2(widthForFinalRect.x, widthForFinalRect.y);
+        Container.sizeDelta = new Vector2(sizeForFinalRect.x, sizeForFinalRect.y);
 
         // Each side below MinFrameThreshold is raised to it, so the buttons never crowd a small
         // decal; 100x300 becomes 175x300.
-        if(widthForFinalRect.x <= MinFrameThreshold && widthForFinalRect.y <= MinFrameThreshold)
+        if(sizeForFinalRect.x <= MinFrameThreshold && sizeForFinalRect.y <= MinFrameThreshold)
         {
-            widthForFinalRect.x = MinFrameThreshold;
-            widthForFinalRect.y = MinFrameThreshold;
+            sizeForFinalRect.x = MinFrameThreshold;
+            sizeForFinalRect.y = MinFrameThreshold;
         }
-        else if(widthForFinalRect.x > MinFrameThreshold && widthForFinalRect.y < MinFrameThreshold)
+        else if(sizeForFinalRect.x > MinFrameThreshold && sizeForFinalRect.y < MinFrameThreshold)
         {
-            widthForFinalRect.y = MinFrameThreshold;
+            sizeForFinalRect.y = MinFrameThreshold;
         }
-        else if(widthForFinalRect.x < MinFrameThreshold && widthForFinalRect.y > MinFrameThreshold)
+        else if(sizeForFinalRect.x < MinFrameThreshold && sizeForFinalRect.y > MinFrameThreshold)
         {
-            widthForFinalRect.x = MinFrameThreshold;
+            sizeForFinalRect.x = MinFrameThreshold;
         }
 
         // Adding one button width leaves half a button outside each edge, since the buttons sit
         // centred on the corners.
-        var rect = new Vector2(widthForFinalRect.x + buttonWidth, widthForFinalRect.y + buttonWidth);
+        var rect = new Vector2(sizeForFinalRect.x + buttonWidth, sizeForFinalRect.y + buttonWidth);
         RectTran.sizeDelta = rect;
         ButtonPanel.sizeDelta = rect;
 
         // Buttons 0 to 4 are left top, right top, right bottom, left bottom and the centre bottom
         // button, in that order.
         ButtonElement lt = ButtonElement.Buttons[0];
-        lt.transform.localPosition = 0.5f * new Vector2(-widthForFinalRect.x, widthForFinalRect.y);
+        lt.transform.localPosition = 0.5f * new Vector2(-sizeForFinalRect.x, sizeForFinalRect.y);
 
         ButtonElement rt = ButtonElement.Buttons[1];
-        rt.transform.localPosition = 0.5f * new Vector2(widthForFinalRect.x, widthForFinalRect.y);
+        rt.transform.localPosition = 0.5f * new Vector2(sizeForFinalRect.x, sizeForFinalRect.y);
 
         ButtonElement rb = ButtonElement.Buttons[2];
-        rb.transform.localPosition = 0.5f * new Vector2(widthForFinalRect.x, -widthForFinalRect.y);
+        rb.transform.localPosition = 0.5f * new Vector2(sizeForFinalRect.x, -sizeForFinalRect.y);
 
         ButtonElement lb = ButtonElement.Buttons[3];
-        lb.transform.localPosition = 0.5f * new Vector2(-widthForFinalRect.x, -widthForFinalRect.y);
+        lb.transform.localPosition = 0.5f * new Vector2(-sizeForFinalRect.x, -sizeForFinalRect.y);
 
         ButtonElement sc = ButtonElement.Buttons[4];
-        sc.transform.localPosition = 0.5f * new Vector2(0, -widthForFinalRect.y);
+        sc.transform.localPosition = 0.5f * new Vector2(0, -sizeForFinalRect.y);
 
         // Each corner is clamped in frame-parent space and then converted back; the masks pick the
         // edges with an extra gap: 6 is right and bottom, 5 left and bottom, 9 left and top, 10
@@ -526,36 +526,34 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             boundPoints_rotated[i] = matrix.MultiplyPoint(boundPoints[i]);
         }
 
-        // The names are swapped: max_x and max_y collect the minimum, min_x and min_y the maximum,
-        // so the size below is maximum minus minimum.
-        float max_x = float.MaxValue;
-        float max_y = float.MaxValue;
-        float min_x = float.MinValue;
-        float min_y = float.MinValue;
+        float min_x = float.MaxValue;
+        float min_y = float.MaxValue;
+        float max_x = float.MinValue;
+        float max_y = float.MinValue;
         for (int i = 0; i < boundPoints_rotated.Length; i++)
         {
             var point = boundPoints_rotated[i];
-            if(point.x >= min_x)
-            {
-                min_x = point.x;
-            }
-            if (point.x < max_x)
+            if(point.x >= max_x)
             {
                 max_x = point.x;
             }
-            if (point.y >= min_y)
+            if (point.x < min_x)
             {
-                min_y = point.y;
+                min_x = point.x;
             }
-            if(point.y < max_y)
+            if (point.y >= max_y)
             {
                 max_y = point.y;
+            }
+            if(point.y < min_y)
+            {
+                min_y = point.y;
             }
         }
 
         // Only the size is used, so the origin is zero; a 100x100 decal at 45 degrees gives about
         // 141x141.
-        var newRect = new Rect(0f, 0f, min_x - max_x, min_y - max_y);
+        var newRect = new Rect(0f, 0f, max_x - min_x, max_y - min_y);
         return newRect;
     }
 

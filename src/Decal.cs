@@ -102,7 +102,7 @@ public class Decal : MaskableGraphic, IPointerDownHandler, IPointerUpHandler, IC
 
         //添加一个背面点击捕获
         var image = new GameObject("backSide").AddComponent<Image>();
-        var tempCom = image.gameObject.AddComponent<BackSideTextBubbleDecal>();
+        var backSideScript = image.gameObject.AddComponent<BackSideTextBubbleDecal>();
         
         image.rectTransform.SetParent(rectTransform);
         image.rectTransform.localScale = Vector3.one;
@@ -115,8 +115,8 @@ public class Decal : MaskableGraphic, IPointerDownHandler, IPointerUpHandler, IC
         image.color = new Color(1f, 1f, 1f, 0f);
 
 
-        tempCom.OnPointDown = OnPointerDown;
-        tempCom.OnPointUp = OnPointerUp;
+        backSideScript.OnPointDown = OnPointerDown;
+        backSideScript.OnPointUp = OnPointerUp;
         isInitialized = true;
     }
 
@@ -227,14 +227,14 @@ public class Decal : MaskableGraphic, IPointerDownHandler, IPointerUpHandler, IC
             (RectTransform)transform, sp, eventCamera, out position);
         // The local point is turned into 0 to 1 across the rect measured from the bottom left,
         // whatever the pivot.
-        var posisionxFromTop = (position.x + rt.pivot.x * rt.rect.width) / rt.rect.width;
-        var posisionyFromTop = (position.y + rt.pivot.y * rt.rect.height) / rt.rect.height;
-        var positionFromTop = new Vector2(posisionxFromTop, posisionyFromTop);
+        var positionXFromLeft = (position.x + rt.pivot.x * rt.rect.width) / rt.rect.width;
+        var positionYFromBottom = (position.y + rt.pivot.y * rt.rect.height) / rt.rect.height;
+        var positionFromBottomLeft = new Vector2(positionXFromLeft, positionYFromBottom);
 
         // Only the sprite sheet cell now shown is sampled, so taps follow the visible frame.
         var uvRect = new Rect(m_UVRect.x * mainTexture.width, m_UVRect.y * mainTexture.height, m_UVRect.width * mainTexture.width, m_UVRect.height * mainTexture.height);
-        var pixel_x = Mathf.FloorToInt(uvRect.x + uvRect.width * positionFromTop.x);
-        var pixel_y = Mathf.FloorToInt(uvRect.y + uvRect.height * positionFromTop.y);
+        var pixel_x = Mathf.FloorToInt(uvRect.x + uvRect.width * positionFromBottomLeft.x);
+        var pixel_y = Mathf.FloorToInt(uvRect.y + uvRect.height * positionFromBottomLeft.y);
 
         try
         {

@@ -27,15 +27,15 @@ public class DecalManager : Pelrivo.Singleton<DecalManager>
             onError("不存在这个贴纸：" + decalId);
             return;
         }
-        var decal = DecalInfoDic[decalId];
-        this.AddDecal(decal, owner, (t) => { onReturn(t); }, onError, isRetry, retryMax);
+        var decalInfo = DecalInfoDic[decalId];
+        this.AddDecal(decalInfo, owner, (t) => { onReturn(t); }, onError, isRetry, retryMax);
     }
 
     /// <summary>
     /// 添加贴纸到图层下
     /// </summary>
-    /// <param name="decal"></param>
-    public void AddDecal(DecalInfo decal, PhotoSubLayer owner, Action<Decal> onReturn, Action<string> onError, bool isRetry, int retryMax)
+    /// <param name="decalInfo"></param>
+    public void AddDecal(DecalInfo decalInfo, PhotoSubLayer owner, Action<Decal> onReturn, Action<string> onError, bool isRetry, int retryMax)
     {
         // The texture is looked up by the owner's file name; on a cache miss it is loaded from
         // owner.file_path, possibly over the network, and onReturn then runs later.
@@ -46,13 +46,13 @@ public class DecalManager : Pelrivo.Singleton<DecalManager>
             PhotoManager.Instance.AsyncAddTexture(owner.file_path, (Texture2D t) =>
             {
                 tex = t;
-                var t1 = CreateDecalGameObject(decal, owner, tex);
+                var t1 = CreateDecalGameObject(decalInfo, owner, tex);
                 onReturn(t1);
             }, onError, isRetry, retryMax);
         }
         else
         {
-            var t2 = CreateDecalGameObject(decal, owner, tex);
+            var t2 = CreateDecalGameObject(decalInfo, owner, tex);
 
             onReturn(t2);
         }
@@ -63,52 +63,52 @@ public class DecalManager : Pelrivo.Singleton<DecalManager>
     /// sequence cell. Example: a 1080-wide screen, size_rate_w 0.5 and a 200x100 texture give 540 x
     /// 270.
     /// </summary>
-    static Decal CreateDecalGameObject(DecalInfo decal, PhotoSubLayer owner, Texture2D tex)
+    static Decal CreateDecalGameObject(DecalInfo decalInfo, PhotoSubLayer owner, Texture2D tex)
     {
         var obj = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("DecalItem"));
 
         //添加脚本 设置信息
-        Decal t = null;
+        Decal decal = null;
 
         float width = 0, height = 0;
-        switch (decal.type)
+        switch (decalInfo.type)
         {
 
             case DecalType.Text:
             case DecalType.SizeChangeableUI:
             case DecalType.TemplateUI:
             case DecalType.ASEffect:
-                t = obj.AddComponent<Decal>();
-                t.decalInfo = decal;
-                width = Screen.width * decal.size_rate_w;
+                decal = obj.AddComponent<Decal>();
+                decal.decalInfo = decalInfo;
+                width = Screen.width * decalInfo.size_rate_w;
                 height = width * tex.height / tex.width;
                 break;
             case DecalType.TextBubbleUI:
-                t = obj.AddComponent<TextBubbleDecal>();
-                t.decalInfo = decal;
+                decal = obj.AddComponent<TextBubbleDecal>();
+                decal.decalInfo = decalInfo;
 
 
-                UnityLogManager.Logger.Log(tex.width + "  " + tex.height + "    " + JsonConvert.SerializeObject(decal));
-                width = Screen.width * decal.size_rate_w;
+                UnityLogManager.Logger.Log(tex.width + "  " + tex.height + "    " + JsonConvert.SerializeObject(decalInfo));
+                width = Screen.width * decalInfo.size_rate_w;
                 height = width * tex.height / tex.width;
                 break;
             case DecalType.AnimationEffect:
-                t = obj.AddComponent<AnimationDecal>();
-                t.decalInfo = decal;
-                width = Screen.width * decal.size_rate_w;
-                height = width * decal.sequence.cell_height / decal.sequence.cell_width;
+                decal = obj.AddComponent<AnimationDecal>();
+                decal.decalInfo = decalInfo;
+                width = Screen.width * decalInfo.size_rate_w;
+                height = width * decalInfo.sequence.cell_height / decalInfo.sequence.cell_width;
                 break;
         }
 
-        // Any type outside 1-6 leaves t null, so this line throws.
-        t.SetSize(width, height, 0);
+        // Any type outside 1-6 leaves decal null, so this line throws.
+        decal.SetSize(width, height, 0);
         UnityLogManager.Logger.Log(width + "   " + height);
-        t.SetTexture(tex);
+        decal.SetTexture(tex);
 
-        t.owner = owner;
+        decal.owner = owner;
         // The tick suffix keeps two decals of one id apart; the name is saved as PhotoSubLayer.id.
-        obj.name = t.decalInfo.id.ToString() + DateTime.Now.Ticks;
-        return t;
+        obj.name = decal.decalInfo.id.ToString() + DateTime.Now.Ticks;
+        return decal;
     }
 }
 

@@ -315,10 +315,10 @@ public class PhotoSubLayer
                     DecalScript.Initialize();
                     break;
                 case DecalType.TextBubbleUI:
-                    var tt = DecalScript as TextBubbleDecal;
-                    tt.Initialize();
+                    var textBubble = DecalScript as TextBubbleDecal;
+                    textBubble.Initialize();
 
-                    tt.InputScript.text = this.text ?? string.Empty;
+                    textBubble.InputScript.text = this.text ?? string.Empty;
                     break;
                 case DecalType.AnimationEffect:
                     var animationDecal = DecalScript as AnimationDecal;

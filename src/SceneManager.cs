@@ -269,10 +269,10 @@ public class SceneManager : MonoBehaviour
 			});
     }
 
-    public void SwitchShaderFilter(string effectName)
+    public void SwitchShaderFilter(string filterId)
     {
         var mat = BasePhoto.GetComponent<Renderer>().material;
-        ShaderFilterManager.Instance.ChangeShader(mat, effectName);
+        ShaderFilterManager.Instance.ChangeShader(mat, filterId);
     }
 
     #region Depth

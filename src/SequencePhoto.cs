@@ -34,12 +34,12 @@ public class SequencePhoto : MonoBehaviour
         var path = Singleton<PhotoManager>.Instance.GetPhotoPath(photo.pic_root);
         // Paths are filled before capture starts, so after can send them in the JSON.
         photo.result_path = new string[] { path + "/base_filter.png", path + "/base_filter_decal.png" };
-        List<string> path1s = new List<string>();
+        List<string> sequencePaths = new List<string>();
         for (int i = 0; i < frameCount; i++)
         {
-            path1s.Add(path + "/" + i + ".png");
+            sequencePaths.Add(path + "/" + i + ".png");
         }
-        photo.sequence_path = path1s.ToArray();
+        photo.sequence_path = sequencePaths.ToArray();
 
 
         if (before != null)
@@ -95,11 +95,11 @@ public class SequencePhoto : MonoBehaviour
         for (int i = 0; i < frameCount; i++)
         {
             // Copied so each callback logs its own index.
-            int t1 = i;
+            int index = i;
             Singleton<CoroutineManager>.Instance.DoAction(
                 Screenshot.ShotVByCamera(camera, new Rect(0, 0, Screen.width, Screen.height), path + "/" + i + ".png", (t) =>
                  {
-                     UnityLogManager.Logger.Log(path + "/" + t1 + ".png");
+                     UnityLogManager.Logger.Log(path + "/" + index + ".png");
                  },Screenshot.ScreenShotImageType.PNG)
                 );
             yield return new WaitForSeconds(interval);

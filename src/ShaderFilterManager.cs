@@ -138,13 +138,13 @@ public class ShaderFilterManager : Singleton<ShaderFilterManager>
     }
 
     /// <summary>
-    /// Matches effectName against id. The first call for an id loads a Shader copy and stores it on
+    /// Looks up filterId among the ids. The first call for an id loads a Shader copy and stores it on
     /// the shared ShaderInfo; later calls reuse it.
     /// </summary>
-    public ShaderInfo GetShader (string effectName)
+    public ShaderInfo GetShader (string filterId)
     {
-        if (effectInfoDic.ContainsKey (effectName)) {
-            ShaderInfo shaderInfo = effectInfoDic [effectName];
+        if (effectInfoDic.ContainsKey (filterId)) {
+            ShaderInfo shaderInfo = effectInfoDic [filterId];
             if (!shaderInfo.shader)
                 shaderInfo.shader = UnityEngine.Object.Instantiate<Shader>(Resources.Load<Shader>(shaderInfo.loadPath));
             return shaderInfo;
@@ -156,10 +156,10 @@ public class ShaderFilterManager : Singleton<ShaderFilterManager>
     /// 替换滤镜
     /// </summary>
     /// <param name="mat"></param>
-    /// <param name="effectName"></param>
-    public void ChangeShader (Material mat, string effectName)
+    /// <param name="filterId"></param>
+    public void ChangeShader (Material mat, string filterId)
     { 
-        ShaderInfo shaderInfo = GetShader(effectName);
+        ShaderInfo shaderInfo = GetShader(filterId);
         // On an unknown id, currentMat and currentShader stay as they were, and the material gets
         // the shader of id "0".
         if (shaderInfo != null && shaderInfo.shader)
