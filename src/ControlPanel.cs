@@ -376,8 +376,7 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
     public void SetDecalSize(float x, float y)
     {
-        var newSize = new Vector2(x, y);
-        SetDecalSize(newSize);
+        SetDecalSize(new Vector2(x, y));
     }
 
     /// <summary>
@@ -553,8 +552,7 @@ public class ControlPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
         // Only the size is used, so the origin is zero; a 100x100 decal at 45 degrees gives about
         // 141x141.
-        var newRect = new Rect(0f, 0f, max_x - min_x, max_y - min_y);
-        return newRect;
+        return new Rect(0f, 0f, max_x - min_x, max_y - min_y);
     }
 
     void EncapsulateDecal(Rect newRect)

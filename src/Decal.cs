@@ -224,7 +224,7 @@ public class Decal : MaskableGraphic, IPointerDownHandler, IPointerUpHandler, IC
         var rt = (RectTransform)transform;
         Vector2 position;
         RectTransformUtility.ScreenPointToLocalPointInRectangle(
-            (RectTransform)transform, sp, eventCamera, out position);
+            rt, sp, eventCamera, out position);
         // The local point is turned into 0 to 1 across the rect measured from the bottom left,
         // whatever the pivot.
         var positionXFromLeft = (position.x + rt.pivot.x * rt.rect.width) / rt.rect.width;
@@ -240,8 +240,7 @@ public class Decal : MaskableGraphic, IPointerDownHandler, IPointerUpHandler, IC
         {
             // GetPixel throws when the texture cannot be read, and then the tap is rejected.
             var color = (mainTexture as Texture2D).GetPixel(pixel_x, pixel_y);
-            var flag = color.a > 0;
-            return flag;
+            return color.a > 0;
         }
         catch (UnityException)
         {

@@ -45,16 +45,12 @@ public class DecalManager : Pelrivo.Singleton<DecalManager>
         {
             PhotoManager.Instance.AsyncAddTexture(owner.file_path, (Texture2D t) =>
             {
-                tex = t;
-                var t1 = CreateDecalGameObject(decalInfo, owner, tex);
-                onReturn(t1);
+                onReturn(CreateDecalGameObject(decalInfo, owner, t));
             }, onError, isRetry, retryMax);
         }
         else
         {
-            var t2 = CreateDecalGameObject(decalInfo, owner, tex);
-
-            onReturn(t2);
+            onReturn(CreateDecalGameObject(decalInfo, owner, tex));
         }
     }
 

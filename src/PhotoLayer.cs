@@ -182,13 +182,13 @@ public class PhotoLayer
         var tex = PhotoManager.Instance.GetTexture(this.file_name);
         if (tex)
         {
-            basePicMat.mainTexture = (Texture)tex;
+            basePicMat.mainTexture = tex;
         }
         else
         {
             PhotoManager.Instance.AsyncAddTexture(file_path, (t) =>
             {
-                basePicMat.mainTexture = (Texture)t;
+                basePicMat.mainTexture = t;
             }, (t) =>
             {
                 PlatformWrapper.Instance.SendError(t);
@@ -202,7 +202,7 @@ public class PhotoLayer
 
     public void SetBaseImage(Material basePicMat, Texture2D tex)
     {
-        basePicMat.mainTexture = (Texture)tex;
+        basePicMat.mainTexture = tex;
     }
 
     public void SyncValue()

@@ -127,8 +127,7 @@ public class PhotoManager : Pelrivo.Singleton<PhotoManager>
 
     byte[] ReadBytes(string filePath)
     {
-        var data = File.ReadAllBytes(filePath);
-        return data;
+        return File.ReadAllBytes(filePath);
     }
 
 
