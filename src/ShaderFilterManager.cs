@@ -138,7 +138,7 @@ public class ShaderFilterManager : Singleton<ShaderFilterManager>
     }
 
     /// <summary>
-    /// Looks up filterId among the ids. The first call for an id loads a Shader copy and stores it on
+    /// Looks up filterId. The first call for an id loads a Shader copy and stores it on
     /// the shared ShaderInfo; later calls reuse it.
     /// </summary>
     public ShaderInfo GetShader (string filterId)
